@@ -266,6 +266,18 @@ namespace SA
 				// Both limits are in Hz, for example 20 * 1000 * 1000 = 20,000,000 Hz.
 				maxFreq = 20 * 1000 * 1000;  // maximum frequency 20 MHz
 				rbwBox.SelectedIndex = 0;
+
+				// read configuration
+
+				OpenFileDialog fd = new OpenFileDialog();
+				// A settings file named on the command line takes precedence over the last saved
+				// file in the user data folder.
+				if (CommandLine.Length > 0) fd.FileName = CommandLine;
+				else fd.FileName = CurrentUserDataPath+ "\\__SAlast.cfg";
+				// This runs before the values below are read from the controls, so fields such as
+				// firstIF, firstLO, speed and attenuation take the loaded values.
+				ReadConfiguration(fd);
+
 				blockCenterUpdate = 0;
 				measurementText = "";
 				continous = 0;
@@ -327,17 +339,6 @@ namespace SA
 				// the rest.
 				averagingOptions = new int[16] { 0, -1, -2, 2, 4, 8, 16, 32, 0, 0, 0, 0, 0, 0, 0, 0 };
 
-				// read configuration
-
-				OpenFileDialog fd = new OpenFileDialog();
-				// A settings file named on the command line takes precedence over the last saved
-				// file in the user data folder.
-				if (CommandLine.Length > 0) fd.FileName = CommandLine;
-				else fd.FileName = CurrentUserDataPath+ "\\__SAlast.cfg";
-				// This runs after the values above were read from the controls. Fields such as
-				// firstIF, firstLO and speed keep the designer defaults, not the loaded ones.
-				// attenuation is read after this line, so it does take the loaded value.
-				ReadConfiguration(fd);
                 attenuation = attenuatorBox.Text;
 				subtract = 0;
 
