@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using System.Windows.Forms.DataVisualization.Charting;
@@ -389,6 +390,292 @@ namespace SA
 				}
 			}
 			base.Dispose(disposing);
+		}
+
+		#region Windows Form Designer generated code
+		private void InitializeComponent()
+		{
+			this.components = new Container();
+			this.chart1 = new Chart();
+			this.timer1 = new Timer(this.components);
+			this.serialPort = new System.IO.Ports.SerialPort(this.components);
+			this.label1 = new Label();
+			this.centerFreqBox = new NumericUpDown();
+			this.label2 = new Label();
+			this.spanFreqBox = new NumericUpDown();
+			this.label3 = new Label();
+			this.mPointsBox = new ComboBox();
+			this.label4 = new Label();
+			this.rbwBox = new ComboBox();
+			this.label5 = new Label();
+			this.attenuatorBox = new ComboBox();
+			this.label6 = new Label();
+			this.maxLevelBox = new TextBox();
+			this.label7 = new Label();
+			this.minLevelBox = new TextBox();
+			this.label8 = new Label();
+			this.firstIFBox = new NumericUpDown();
+			this.secondIFBox = new NumericUpDown();
+			this.thirdIFBox = new NumericUpDown();
+			this.label9 = new Label();
+			this.firstLOBox = new ComboBox();
+			this.secondLOBox = new ComboBox();
+			this.thirdLOBox = new ComboBox();
+			this.label10 = new Label();
+			this.RXBox = new ComboBox();
+			this.label11 = new Label();
+			this.speedBox = new NumericUpDown();
+			this.label12 = new Label();
+			this.sweepBox = new ComboBox();
+			this.SuspendLayout();
+			this.chart1.ChartAreas.Add(new ChartArea());
+			this.chart1.Series.Add(new Series());
+			this.chart1.Series[0].ChartType = SeriesChartType.Line;
+			this.chart1.Name = "chart1";
+			this.chart1.Size = new Size(600, 470);
+			this.chart1.MouseDown += new MouseEventHandler(this.chart1_MouseDown);
+			this.timer1.Interval = 50;
+			this.timer1.Enabled = true;
+			this.timer1.Tick += new EventHandler(this.timer1_Tick);
+			this.label1.Location = new Point(606, 12);
+			this.label1.Name = "label1";
+			this.label1.Text = "Center (Hz)";
+			this.centerFreqBox.Location = new Point(706, 12);
+			this.centerFreqBox.Name = "centerFreqBox";
+			this.centerFreqBox.Maximum = 20000000;
+			this.centerFreqBox.Increment = 100000;
+			this.centerFreqBox.Value = 10000000;
+			this.label2.Location = new Point(606, 40);
+			this.label2.Name = "label2";
+			this.label2.Text = "Span (Hz)";
+			this.spanFreqBox.Location = new Point(706, 40);
+			this.spanFreqBox.Name = "spanFreqBox";
+			this.spanFreqBox.Minimum = 1000;
+			this.spanFreqBox.Maximum = 20000000;
+			this.spanFreqBox.Increment = 100000;
+			this.spanFreqBox.Value = 20000000;
+			this.label3.Location = new Point(606, 68);
+			this.label3.Name = "label3";
+			this.label3.Text = "Points";
+			this.mPointsBox.Location = new Point(706, 68);
+			this.mPointsBox.Name = "mPointsBox";
+			this.mPointsBox.Items.AddRange(new object[] { "10", "20", "30", "40", "50" });
+			this.mPointsBox.Text = "50";
+			this.label4.Location = new Point(606, 96);
+			this.label4.Name = "label4";
+			this.label4.Text = "RBW";
+			this.rbwBox.Location = new Point(706, 96);
+			this.rbwBox.Name = "rbwBox";
+			this.rbwBox.Items.AddRange(new object[] { "Auto", "3 kHz", "10 kHz", "30 kHz", "100 kHz", "300 kHz", "600 kHz" });
+			this.label5.Location = new Point(606, 124);
+			this.label5.Name = "label5";
+			this.label5.Text = "Attenuator (dB)";
+			this.attenuatorBox.Location = new Point(706, 124);
+			this.attenuatorBox.Name = "attenuatorBox";
+			this.attenuatorBox.Items.AddRange(new object[] { "0", "10", "20", "30" });
+			this.attenuatorBox.Text = "0";
+			this.label6.Location = new Point(606, 152);
+			this.label6.Name = "label6";
+			this.label6.Text = "Max level (dBm)";
+			this.maxLevelBox.Location = new Point(706, 152);
+			this.maxLevelBox.Name = "maxLevelBox";
+			this.maxLevelBox.Text = "0";
+			this.label7.Location = new Point(606, 180);
+			this.label7.Name = "label7";
+			this.label7.Text = "Min level (dBm)";
+			this.minLevelBox.Location = new Point(706, 180);
+			this.minLevelBox.Name = "minLevelBox";
+			this.minLevelBox.Text = "-120";
+			this.label8.Location = new Point(606, 208);
+			this.label8.Name = "label8";
+			this.label8.Text = "IF 1, 2, 3 (Hz)";
+			this.firstIFBox.Location = new Point(706, 208);
+			this.firstIFBox.Name = "firstIFBox";
+			this.firstIFBox.Size = new Size(80, 20);
+			this.firstIFBox.Maximum = 1000000000;
+			this.secondIFBox.Location = new Point(791, 208);
+			this.secondIFBox.Name = "secondIFBox";
+			this.secondIFBox.Size = new Size(80, 20);
+			this.secondIFBox.Maximum = 1000000000;
+			this.thirdIFBox.Location = new Point(876, 208);
+			this.thirdIFBox.Name = "thirdIFBox";
+			this.thirdIFBox.Size = new Size(80, 20);
+			this.thirdIFBox.Maximum = 1000000000;
+			this.label9.Location = new Point(606, 236);
+			this.label9.Name = "label9";
+			this.label9.Text = "LO 1, 2, 3";
+			this.firstLOBox.Location = new Point(706, 236);
+			this.firstLOBox.Name = "firstLOBox";
+			this.firstLOBox.Size = new Size(80, 21);
+			this.firstLOBox.Text = "0";
+			this.secondLOBox.Location = new Point(791, 236);
+			this.secondLOBox.Name = "secondLOBox";
+			this.secondLOBox.Size = new Size(80, 21);
+			this.secondLOBox.Text = "0";
+			this.thirdLOBox.Location = new Point(876, 236);
+			this.thirdLOBox.Name = "thirdLOBox";
+			this.thirdLOBox.Size = new Size(80, 21);
+			this.thirdLOBox.Text = "0";
+			this.label10.Location = new Point(606, 264);
+			this.label10.Name = "label10";
+			this.label10.Text = "RX";
+			this.RXBox.Location = new Point(706, 264);
+			this.RXBox.Name = "RXBox";
+			this.RXBox.Text = "0";
+			this.label11.Location = new Point(606, 292);
+			this.label11.Name = "label11";
+			this.label11.Text = "Speed";
+			this.speedBox.Location = new Point(706, 292);
+			this.speedBox.Name = "speedBox";
+			this.speedBox.Value = 1;
+			this.label12.Location = new Point(606, 320);
+			this.label12.Name = "label12";
+			this.label12.Text = "Sweep";
+			this.sweepBox.Location = new Point(706, 320);
+			this.sweepBox.Name = "sweepBox";
+			this.ClientSize = new Size(964, 470);
+			this.Controls.Add(this.chart1);
+			this.Controls.Add(this.label1);
+			this.Controls.Add(this.centerFreqBox);
+			this.Controls.Add(this.label2);
+			this.Controls.Add(this.spanFreqBox);
+			this.Controls.Add(this.label3);
+			this.Controls.Add(this.mPointsBox);
+			this.Controls.Add(this.label4);
+			this.Controls.Add(this.rbwBox);
+			this.Controls.Add(this.label5);
+			this.Controls.Add(this.attenuatorBox);
+			this.Controls.Add(this.label6);
+			this.Controls.Add(this.maxLevelBox);
+			this.Controls.Add(this.label7);
+			this.Controls.Add(this.minLevelBox);
+			this.Controls.Add(this.label8);
+			this.Controls.Add(this.firstIFBox);
+			this.Controls.Add(this.secondIFBox);
+			this.Controls.Add(this.thirdIFBox);
+			this.Controls.Add(this.label9);
+			this.Controls.Add(this.firstLOBox);
+			this.Controls.Add(this.secondLOBox);
+			this.Controls.Add(this.thirdLOBox);
+			this.Controls.Add(this.label10);
+			this.Controls.Add(this.RXBox);
+			this.Controls.Add(this.label11);
+			this.Controls.Add(this.speedBox);
+			this.Controls.Add(this.label12);
+			this.Controls.Add(this.sweepBox);
+			this.Name = "Form1";
+			this.Text = "SA";
+			this.ResumeLayout(false);
+		}
+		#endregion
+
+		/// <summary>
+		/// Reads name=value lines: port opens the serial port, any other name sets the control of that Name.
+		/// </summary>
+		private void ReadConfiguration(OpenFileDialog fd)
+		{
+			if (!File.Exists(fd.FileName)) return;
+			foreach (string line in File.ReadAllLines(fd.FileName))
+			{
+				int eq = line.IndexOf('=');
+				if (eq < 0) continue;
+				string name = line.Substring(0, eq), value = line.Substring(eq + 1);
+				if (name == "port")
+				{
+					serialPort.PortName = value;
+					serialPort.Open();
+					continue;
+				}
+				// Mono's NumericUpDown ignores Text, so it takes Value.
+				foreach (Control c in Controls.Find(name, true))
+				{
+					if (c is NumericUpDown) ((NumericUpDown)c).Value = Convert.ToDecimal(value);
+					else c.Text = value;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Lays mPoints points over center +/- span/2 on the chart and hands the sweep to the serial thread.
+		/// </summary>
+		private void SetPoints()
+		{
+			centerFreq = (long)centerFreqBox.Value;
+			span = (long)spanFreqBox.Value;
+			long start = Math.Max(minFreq, centerFreq - span / 2);
+			long stop = Math.Min(maxFreq, centerFreq + span / 2);
+			mBucketStepF = (double)(stop - start) / (mPoints - 1);
+			ChartArea area = chart1.ChartAreas[0];
+			area.AxisX.Minimum = start;
+			area.AxisX.Maximum = stop;
+			area.AxisY.Minimum = minLevel;
+			area.AxisY.Maximum = maxLevel;
+			Series series = chart1.Series[0];
+			series.Points.Clear();
+			for (int i = 0; i < mPoints; i++) series.Points.AddXY(start + i * mBucketStepF, minLevel);
+			measurement = 0;
+			b_r = b_w;
+			workerString = "sweep " + start + " " + stop + " " + mPoints + " " + attenuation + "\r";
+			workerWork = 1;
+		}
+
+		/// <summary>
+		/// The serial thread: sends the sweep it is handed and copies every received byte into buffer.
+		/// </summary>
+		private void Serial_Worker()
+		{
+			while (true)
+			{
+				if (serialPort.IsOpen)
+				{
+					if (workerWork != 0)
+					{
+						serialPort.Write(workerString);
+						workerWork = 0;
+					}
+					while (serialPort.BytesToRead > 0)
+					{
+						buffer[b_w] = (byte)serialPort.ReadByte();
+						b_w = (b_w + 1) % buffer.Length;
+					}
+				}
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+
+		/// <summary>
+		/// Turns each two received bytes, low byte first, into the level of the next point.
+		/// </summary>
+		private void timer1_Tick(object sender, EventArgs e)
+		{
+			timerTick++;
+			bool changed = false;
+			while ((b_w - b_r + buffer.Length) % buffer.Length >= 2 && measurement < mPoints)
+			{
+				int raw = buffer[b_r] + 256 * buffer[(b_r + 1) % buffer.Length];
+				ps[measurement] = raw;
+				chart1.Series[0].Points[measurement].SetValueY(raw / perdB + zerodB);
+				b_r = (b_r + 2) % buffer.Length;
+				measurement++;
+				changed = true;
+			}
+			if (changed) chart1.Invalidate();
+		}
+
+		/// <summary>
+		/// The wheel halves or doubles the span, a left press centers on the pointer; each sweeps again.
+		/// </summary>
+		private void chart1_MouseDown(object sender, MouseEventArgs e)
+		{
+			if (e.Delta > 0) spanFreqBox.Value = Math.Max(spanFreqBox.Minimum, spanFreqBox.Value / 2);
+			else if (e.Delta < 0) spanFreqBox.Value = Math.Min(spanFreqBox.Maximum, spanFreqBox.Value * 2);
+			else if (e.Button == MouseButtons.Left)
+			{
+				decimal f = (decimal)chart1.ChartAreas[0].AxisX.PixelPositionToValue(e.X);
+				centerFreqBox.Value = Math.Max(centerFreqBox.Minimum, Math.Min(centerFreqBox.Maximum, f));
+			}
+			else return;
+			SetPoints();
 		}
     }
 }

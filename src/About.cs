@@ -1,0 +1,9 @@
+namespace SA
+{
+	/// <summary>
+	/// The About window.
+	/// </summary>
+	public class About : System.Windows.Forms.Form
+	{
+	}
+}
