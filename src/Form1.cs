@@ -254,12 +254,11 @@ namespace SA
 				StartUpPath = Directory.GetCurrentDirectory();
 				// The folder sits under the roaming APPDATA profile folder. It is created on first
 				// start so that settings can be saved there.
-				string Path = System.Environment.GetEnvironmentVariable("APPDATA") + "\\Pelvalor\\SpectrumAnalyzer";
-				CurrentUserDataPath = Path;
-				if (Directory.Exists(Path) == false) Directory.CreateDirectory(CurrentUserDataPath);
+				CurrentUserDataPath = System.Environment.GetEnvironmentVariable("APPDATA") + "\\Pelvalor\\SpectrumAnalyzer";
+				if (Directory.Exists(CurrentUserDataPath) == false) Directory.CreateDirectory(CurrentUserDataPath);
 				// Only the first argument is used, and any further arguments are ignored. With no
 				// arguments the string is empty, not null, so its Length can be tested later.
-				if (args.Length > 0) CommandLine = Convert.ToString(args[0]); else CommandLine = Convert.ToString("");
+				if (args.Length > 0) CommandLine = args[0]; else CommandLine = "";
 
 				InitializeComponent();
 
