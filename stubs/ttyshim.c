@@ -1,6 +1,6 @@
 /* Stand-in for a serial line's modem lines: Mono's SerialPort sets RTS and DTR with ioctls that a
  * pseudo-terminal refuses (ENOTTY). Loaded with LD_PRELOAD, this passes every ioctl on and answers 0
- * where TIOCMBIS, TIOCMBIC or TIOCMGET fail with ENOTTY. */
+ * where TIOCMBIS, TIOCMBIC, TIOCMGET or TIOCMSET fail with ENOTTY. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <errno.h>
@@ -17,7 +17,7 @@ int ioctl(int fd, unsigned long request, ...)
 	if (!real)
 		real = (int (*)(int, unsigned long, void *))dlsym(RTLD_NEXT, "ioctl");
 	int r = real(fd, request, arg);
-	if (r < 0 && errno == ENOTTY && (request == TIOCMBIS || request == TIOCMBIC || request == TIOCMGET))
+	if (r < 0 && errno == ENOTTY && (request == TIOCMBIS || request == TIOCMBIC || request == TIOCMGET || request == TIOCMSET))
 		return 0;
 	return r;
 }
