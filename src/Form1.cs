@@ -297,8 +297,7 @@ namespace SA
 				precharge = 1;
 				precharging = 0;
 				averageStep = 0;
-				// 1 * 10000 = 10,000, the same value as the field initializer.
-				averageStepShift = 1 * 10000;
+				averageStepShift = 10 * 1000;
 				sweepType = sweepBox.SelectedIndex;
 				firstLO = Convert.ToInt32(firstLOBox.Text);
 				secondLO = Convert.ToInt32(secondLOBox.Text);
@@ -319,8 +318,8 @@ namespace SA
 				SerialThread.IsBackground = true;
 				SerialThread.Name = "Serial Thread";
 				workerWork = 0;
-				// The worker starts before the point arrays and the configuration exist.
-				// workerWork is set to 0 first, so the worker starts with no pending job.
+				// The worker starts before the point arrays exist. workerWork is set to 0 first,
+				// so the worker starts with no pending job.
 				SerialThread.Start();
 				dragFreq = -1;
 
